@@ -108,7 +108,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
                 updateState = value;
                 // Returning to Idle resets the progress to "Complete" with 0 of 0, so the bar from
                 // the last upload does not linger.
-                if (value == FirmwareModel.FirmwareState.Idle)
+                if (value == FirmwareModel.FirmwareState.Ready)
                 {
                     FWUpdateProgress = new UpdateProgress("Complete", 0, 0);
                 }
@@ -323,7 +323,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
         private bool FWUpdateCommandCanExecute()
         {
             // can update when we have a file and the model is not updating
-            return (FirmwareFile != null) && (updateState == FirmwareModel.FirmwareState.Idle) && (FirmwareVersion != StringLibrary.LoadingFirmware);
+            return (FirmwareFile != null) && (updateState == FirmwareModel.FirmwareState.Ready) && (FirmwareVersion != StringLibrary.LoadingFirmware);
         }
 
 
@@ -336,7 +336,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
         {
             // A simulated device never allows browsing, so no file can be chosen and the update
             // button stays disabled too.
-            return (updateState == FirmwareModel.FirmwareState.Idle) && !FWModel.IsSimulated;
+            return (updateState == FirmwareModel.FirmwareState.Ready) && !FWModel.IsSimulated;
         }
 
         private bool ProgressbarIsIndeterminate()

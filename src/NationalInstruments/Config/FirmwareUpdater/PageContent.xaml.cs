@@ -122,7 +122,7 @@ namespace NationalInstruments.Config.FirmwareUpdater {
                         progressDlg.Show();
                     }
                 }
-                else if(firmwareVM.UpdateState == FirmwareModel.FirmwareState.NormalOperation){
+                else if(firmwareVM.UpdateState == FirmwareModel.FirmwareState.Ready){
                     if(progressDlg != null){
                         progressDlg.Close();
                         // Clearing the field lets the next update open a fresh dialog.
