@@ -21,7 +21,6 @@ namespace Device
         private const int InvalidFirmwareFileUploaded = -201418;
 
         private readonly HttpListener listener = new HttpListener();
-        private readonly object gate = new object();
         private string pendingRequest;
         private long announcedLength;
         private string newVersion;
@@ -41,7 +40,7 @@ namespace Device
         /// <summary>Nonzero: a damaged device, whose every GET answers this status.</summary>
         public int Status { get; set; }
 
-        /// <summary>The requests received, as "METHOD /path [body element]".</summary>
+        /// <summary>The requests received, as "METHOD /path [body element]"; lock it to read.</summary>
         public List<string> Log { get; } = new List<string>();
 
         public void Start()
@@ -64,8 +63,9 @@ namespace Device
                 {
                     context = listener.GetContext();
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception)
                 {
+                    // Stopped.
                     return;
                 }
                 byte[] body;
@@ -76,7 +76,7 @@ namespace Device
                 }
                 string path = Regex.Replace(context.Request.Url.AbsolutePath, "/+", "/");
                 string reply;
-                lock (gate)
+                lock (Log)
                 {
                     reply = Answer(context.Request.HttpMethod + " " + path, context.Request.ContentType, body);
                 }
