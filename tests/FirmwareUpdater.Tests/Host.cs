@@ -49,6 +49,15 @@ namespace FirmwareUpdater.Tests
             }
         }
 
+        /// <summary>Runs a test on the page started against a fresh device, whose address is the target.</summary>
+        internal static void RunOnDevice(string query, Action<TestDevice, PageContent> test, int status = 0)
+        {
+            using (var device = new TestDevice(status))
+            {
+                Run(query + "&target=" + device.Url, () => test(device, Start()));
+            }
+        }
+
         internal static PageContent Start()
         {
             var app = new App();
@@ -111,6 +120,14 @@ namespace FirmwareUpdater.Tests
         internal static bool Told(string call)
         {
             return Recorder.Calls.Contains(call);
+        }
+
+        /// <summary>Once the version has loaded, chooses a firmware file and clicks Update.</summary>
+        internal static void AskToUpdate(FrameworkElement page, string content)
+        {
+            Pump(() => Version(page) == "1.12.0d5");
+            ChooseFile(page, content);
+            Click(page, "UpdateButton");
         }
 
         /// <summary>Chooses a firmware file through Browse, as a user would.</summary>

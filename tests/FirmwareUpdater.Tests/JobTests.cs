@@ -36,122 +36,94 @@ namespace FirmwareUpdater.Tests
         [Fact]
         public void TheDevicesVersionShowsDecoded()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("", (device, page) =>
             {
-                Host.Run("target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Assert.Equal(StringLibrary.LoadingFirmware, Host.Version(page));
-                    Assert.True(Host.Pump(() => Host.Version(page) == "1.12.0d5"));
-                });
-            }
+                Assert.Equal(StringLibrary.LoadingFirmware, Host.Version(page));
+                Assert.True(Host.Pump(() => Host.Version(page) == "1.12.0d5"));
+            });
         }
 
         [Fact]
         public void ASimulatedDeviceShowsNoVersionMakesNoCallAndKeepsBrowseDisabled()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("simulated=TRUE", (device, page) =>
             {
-                Host.Run("simulated=TRUE&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => false, 2);
-                    Assert.Equal(StringLibrary.VersionNotAvailable, Host.Version(page));
-                    Assert.False(Host.Named<Button>(page, "BrowseButton").IsEnabled);
-                    Assert.Equal(0, device.Count("GET /firmware"));
-                });
-            }
+                Host.Pump(() => false, 2);
+                Assert.Equal(StringLibrary.VersionNotAvailable, Host.Version(page));
+                Assert.False(Host.Named<Button>(page, "BrowseButton").IsEnabled);
+                Assert.Equal(0, device.Count("GET /firmware"));
+            });
         }
 
         [Fact]
         public void AChosenFileShowsAndEnablesUpdateAndCancellingKeepsIt()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("permissions=firmwareupdate", (device, page) =>
             {
-                Host.Run("permissions=firmwareupdate&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => Host.Version(page) == "1.12.0d5");
-                    Assert.False(Host.Named<Button>(page, "UpdateButton").IsEnabled);
-                    Host.ChooseFile(page, "0x01C10002\n");
-                    string chosen = Host.Named<TextBox>(page, "FileText").Text;
-                    Assert.EndsWith(".cfg", chosen);
-                    Assert.True(Host.Named<Button>(page, "UpdateButton").IsEnabled);
-                    Assert.Equal("file dialog: " + StringLibrary.FileTypeFirmwareFile + "|*.cfg|" + StringLibrary.FileTypeAllFiles + "|*.*", Recorder.Calls.Last());
+                Host.Pump(() => Host.Version(page) == "1.12.0d5");
+                Assert.False(Host.Named<Button>(page, "UpdateButton").IsEnabled);
+                Host.ChooseFile(page, "0x01C10002\n");
+                string chosen = Host.Named<TextBox>(page, "FileText").Text;
+                Assert.EndsWith(".cfg", chosen);
+                Assert.True(Host.Named<Button>(page, "UpdateButton").IsEnabled);
+                Assert.Equal("file dialog: " + StringLibrary.FileTypeFirmwareFile + "|*.cfg|" + StringLibrary.FileTypeAllFiles + "|*.*", Recorder.Calls.Last());
 
-                    OpenFileDialog.Answer = null;
-                    Host.Click(page, "BrowseButton");
-                    Assert.Equal(chosen, Host.Named<TextBox>(page, "FileText").Text);
-                });
-            }
+                OpenFileDialog.Answer = null;
+                Host.Click(page, "BrowseButton");
+                Assert.Equal(chosen, Host.Named<TextBox>(page, "FileText").Text);
+            });
         }
 
         [Fact]
         public void AnUpdateRunsToTheNewVersionClosesProgressAndTellsTheHost()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("permissions=firmwareupdate", (device, page) =>
             {
-                Host.Run("permissions=firmwareupdate&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => Host.Version(page) == "1.12.0d5");
-                    Host.ChooseFile(page, "0x01C10002\nimage\n");
-                    Host.Click(page, "UpdateButton");
-                    Assert.Contains(StringLibrary.UpdateConfirm, Host.Texts(Host.Dialog<ConfirmationDialog>()));
-                    Host.Click(Host.Dialog<ConfirmationDialog>(), "OKButton");
+                Host.AskToUpdate(page, "0x01C10002\nimage\n");
+                Assert.Contains(StringLibrary.UpdateConfirm, Host.Texts(Host.Dialog<ConfirmationDialog>()));
+                Host.Click(Host.Dialog<ConfirmationDialog>(), "OKButton");
 
-                    Assert.True(Host.Pump(() => Host.Dialog<ProgressDialog>() != null));
-                    Assert.True(Host.Pump(() => Host.Version(page) == "1.12.1d2", 30));
-                    Host.Pump(() => Host.Dialog<ProgressDialog>() == null);
-                    Assert.Empty(ChildWindow.OpenWindows);
-                    Assert.True(Host.Told("host: OnFirmwareRebootComplete"));
-                    Assert.Equal(1, device.Count("POST /firmware/upload"));
-                });
-            }
+                Assert.True(Host.Pump(() => Host.Dialog<ProgressDialog>() != null));
+                Assert.True(Host.Pump(() => Host.Version(page) == "1.12.1d2", 30));
+                Host.Pump(() => Host.Dialog<ProgressDialog>() == null);
+                Assert.Empty(ChildWindow.OpenWindows);
+                Assert.True(Host.Told("host: OnFirmwareRebootComplete"));
+                Assert.Equal(1, device.Count("POST /firmware/upload"));
+            });
         }
 
         [Fact]
         public void ARefusedUpdateShowsTheFailureAndCancelsOnTheDevice()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("permissions=firmwareupdate", (device, page) =>
             {
-                Host.Run("permissions=firmwareupdate&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => Host.Version(page) == "1.12.0d5");
-                    Host.ChooseFile(page, "not a firmware image\n");
-                    Host.Click(page, "UpdateButton");
-                    Host.Click(Host.Dialog<ConfirmationDialog>(), "OKButton");
+                Host.AskToUpdate(page, "not a firmware image\n");
+                Host.Click(Host.Dialog<ConfirmationDialog>(), "OKButton");
 
-                    string failure = StringLibrary.UpdateFailed + "\n\n" + StringLibrary.kErrorInvalidFirmwareFileUploaded;
-                    Assert.True(Host.Pump(() => Host.Dialog<OKDialog>() != null && Host.Texts(Host.Dialog<OKDialog>()).Contains(failure)));
-                    Assert.Null(Host.Dialog<ProgressDialog>());
-                    Assert.True(Host.Pump(() => device.Count("POST /firmware cancelFirmwareUpdate") == 1));
-                    Host.Click(Host.Dialog<OKDialog>(), "OKButton");
-                    Assert.Empty(ChildWindow.OpenWindows);
-                });
-            }
+                string failure = StringLibrary.UpdateFailed + "\n\n" + StringLibrary.kErrorInvalidFirmwareFileUploaded;
+                Assert.True(Host.Pump(() => Host.Dialog<OKDialog>() != null && Host.Texts(Host.Dialog<OKDialog>()).Contains(failure)));
+                Assert.Null(Host.Dialog<ProgressDialog>());
+                Assert.True(Host.Pump(() => device.Count("POST /firmware cancelFirmwareUpdate") == 1));
+                Host.Click(Host.Dialog<OKDialog>(), "OKButton");
+                Assert.Empty(ChildWindow.OpenWindows);
+            });
         }
 
         [Fact]
         public void ADamagedDeviceShowsItsErrorAndUnknownVersionUntilItAnswersWell()
         {
-            using (var device = new TestDevice(-200962))
+            Host.RunOnDevice("permissions=firmwareupdate", (device, page) =>
             {
-                Host.Run("permissions=firmwareupdate&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    var warning = Host.Named<FrameworkElement>(page, "WarningMessageBox");
-                    Assert.Equal(Visibility.Collapsed, warning.Visibility);
-                    Assert.True(Host.Pump(() => warning.Visibility == Visibility.Visible));
-                    Assert.Equal(new[] { StringLibrary.kErrorCouldNotDownloadFirmwareHWDamaged }, Host.Texts(warning));
-                    Assert.Equal(StringLibrary.Unknown, Host.Version(page));
+                var warning = Host.Named<FrameworkElement>(page, "WarningMessageBox");
+                Assert.Equal(Visibility.Collapsed, warning.Visibility);
+                Assert.True(Host.Pump(() => warning.Visibility == Visibility.Visible));
+                Assert.Equal(new[] { StringLibrary.kErrorCouldNotDownloadFirmwareHWDamaged }, Host.Texts(warning));
+                Assert.Equal(StringLibrary.Unknown, Host.Version(page));
 
-                    device.Server.Status = 0;
-                    Assert.True(Host.Pump(() => warning.Visibility == Visibility.Collapsed));
-                    Assert.Equal("1.12.0d5", Host.Version(page));
-                });
-            }
+                device.Server.Status = 0;
+                Assert.True(Host.Pump(() => warning.Visibility == Visibility.Collapsed));
+                Assert.Equal("1.12.0d5", Host.Version(page));
+            }, -200962);
         }
 
         [Fact]
@@ -172,38 +144,30 @@ namespace FirmwareUpdater.Tests
         [Fact]
         public void ARefreshShowsTheDevicesNewVersionAndReportsCompletion()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("", (device, page) =>
             {
-                Host.Run("target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => Host.Version(page) == "1.12.0d5");
-                    device.Server.Version = "0x01C10002";
-                    ExternalHostApp.Current.RequestRefresh();
-                    Assert.True(Host.Told("host: NotifyRevertComplete"));
-                    Assert.True(Host.Pump(() => Host.Version(page) == "1.12.1d2"));
-                });
-            }
+                Host.Pump(() => Host.Version(page) == "1.12.0d5");
+                device.Server.Version = "0x01C10002";
+                ExternalHostApp.Current.RequestRefresh();
+                Assert.True(Host.Told("host: NotifyRevertComplete"));
+                Assert.True(Host.Pump(() => Host.Version(page) == "1.12.1d2"));
+            });
         }
 
         [Fact]
         public void WithoutPermissionNoPermissionShowsUntilTheHostGrantsIt()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("", (device, page) =>
             {
-                Host.Run("target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    var update = Host.Named<Button>(page, "UpdateButton");
-                    Assert.Equal(Visibility.Visible, update.Visibility);
-                    Assert.True(Host.Pump(() => update.Visibility == Visibility.Collapsed));
-                    Assert.Contains(StringLibrary.NoPermission, Host.Texts(page));
+                var update = Host.Named<Button>(page, "UpdateButton");
+                Assert.Equal(Visibility.Visible, update.Visibility);
+                Assert.True(Host.Pump(() => update.Visibility == Visibility.Collapsed));
+                Assert.Contains(StringLibrary.NoPermission, Host.Texts(page));
 
-                    ExternalHostApp.Current.Authenticator.Grant(new[] { "firmwareupdate" });
-                    Assert.True(Host.Pump(() => update.Visibility == Visibility.Visible));
-                    Assert.DoesNotContain(StringLibrary.NoPermission, Host.Texts(page));
-                });
-            }
+                ExternalHostApp.Current.Authenticator.Grant(new[] { "firmwareupdate" });
+                Assert.True(Host.Pump(() => update.Visibility == Visibility.Visible));
+                Assert.DoesNotContain(StringLibrary.NoPermission, Host.Texts(page));
+            });
         }
 
         [Fact]

@@ -79,21 +79,15 @@ namespace FirmwareUpdater.Tests
         [Fact]
         public void CancellingTheConfirmationStartsNothing()
         {
-            using (var device = new TestDevice())
+            Host.RunOnDevice("permissions=firmwareupdate", (device, page) =>
             {
-                Host.Run("permissions=firmwareupdate&target=" + device.Url, () =>
-                {
-                    PageContent page = Host.Start();
-                    Host.Pump(() => Host.Version(page) == "1.12.0d5");
-                    Host.ChooseFile(page, "0x01C10002\n");
-                    Host.Click(page, "UpdateButton");
-                    Host.Click(Host.Dialog<ConfirmationDialog>(), "CancelButton");
-                    Host.Pump(() => false, 2);
-                    Assert.Empty(ChildWindow.OpenWindows);
-                    Assert.True(Host.Named<Button>(page, "UpdateButton").IsEnabled);
-                    Assert.Equal(0, device.Count("POST /firmware requestFirmwareUpdate"));
-                });
-            }
+                Host.AskToUpdate(page, "0x01C10002\n");
+                Host.Click(Host.Dialog<ConfirmationDialog>(), "CancelButton");
+                Host.Pump(() => false, 2);
+                Assert.Empty(ChildWindow.OpenWindows);
+                Assert.True(Host.Named<Button>(page, "UpdateButton").IsEnabled);
+                Assert.Equal(0, device.Count("POST /firmware requestFirmwareUpdate"));
+            });
         }
 
         [Fact]
