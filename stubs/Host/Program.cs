@@ -77,8 +77,8 @@ namespace Host
                 case "click" when Find(page, argument) is Button button:
                     button.RaiseClick();
                     break;
-                case "hover" when Find(page, argument) != null:
-                    Find(page, argument).RaiseMouseEnter();
+                case "hover" when Find(page, argument) is FrameworkElement element:
+                    element.RaiseMouseEnter();
                     break;
                 case "file":
                     OpenFileDialog.Answer = argument == null ? null : string.Join(" ", words.Skip(1));

@@ -62,7 +62,7 @@ namespace System.Windows
             {
                 return Enum.Parse(type, value.ToString());
             }
-            return System.Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
+            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         private object Create(XElement element)
@@ -88,18 +88,11 @@ namespace System.Windows
                 string local = child.Name.LocalName;
                 if (local.Contains('.'))
                 {
-                    PropertyInfo property = Property(target, local.Substring(local.IndexOf('.') + 1));
-                    object collection = property.GetValue(target);
-                    if (collection is IDictionary || collection is IList)
+                    // A property element holds items of a collection, such as Resources.
+                    object collection = Property(target, local.Substring(local.IndexOf('.') + 1)).GetValue(target);
+                    foreach (XElement item in child.Elements())
                     {
-                        foreach (XElement item in child.Elements())
-                        {
-                            AddChild(collection, item);
-                        }
-                    }
-                    else
-                    {
-                        property.SetValue(target, Create(child.Elements().Single()));
+                        AddChild(collection, item);
                     }
                 }
                 else
@@ -117,11 +110,6 @@ namespace System.Windows
             if (parent is IDictionary resources)
             {
                 resources.Add((string)element.Attribute(X + "Key") ?? (string)element.Attribute(X + "Name"), child);
-                return;
-            }
-            if (parent is IList list)
-            {
-                list.Add(child);
                 return;
             }
             foreach (string name in new[] { "Children", "Blocks", "KeyFrames" })

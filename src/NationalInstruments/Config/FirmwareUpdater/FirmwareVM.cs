@@ -106,7 +106,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
             set
             {
                 updateState = value;
-                // Returning to Idle resets the progress to "Complete" with 0 of 0, so the bar from
+                // Returning to Ready resets the progress to "Complete" with 0 of 0, so the bar from
                 // the last upload does not linger.
                 if (value == FirmwareModel.FirmwareState.Ready)
                 {
