@@ -165,7 +165,7 @@ namespace Device
             string boundary = "--" + contentType.Substring(contentType.IndexOf("boundary=", StringComparison.Ordinal) + "boundary=".Length);
             // Latin-1 keeps one char a byte, so the image's bytes come back unchanged.
             string[] parts = Encoding.Latin1.GetString(body).Split(boundary).Skip(1).Where(p => !p.StartsWith("--")).Select(PartBody).ToArray();
-            string identifier = parts.Length == 2 ? (string)XDocument.Parse(parts[0].Trim()).Root.Attribute("requestIdentifier") : null;
+            string identifier = parts.Length == 2 && !parts.Contains(null) ? (string)XDocument.Parse(parts[0].Trim()).Root.Attribute("requestIdentifier") : null;
             int status = CheckIdentifier(identifier);
             if (status != 0)
             {
@@ -188,10 +188,18 @@ namespace Device
             return Reply("uploadFirmware", 0);
         }
 
-        /// <summary>A part's bytes after its header lines, without the line break before the next boundary.</summary>
+        /// <summary>
+        /// A part's bytes after its header lines, without the line break before the next boundary;
+        /// null when a header line is not "Name: value".
+        /// </summary>
         private static string PartBody(string part)
         {
-            string content = part.Substring(part.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4);
+            int end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            if (part.Substring(0, end).Split("\r\n", StringSplitOptions.RemoveEmptyEntries).Any(line => !line.Contains(':')))
+            {
+                return null;
+            }
+            string content = part.Substring(end + 4);
             return content.EndsWith("\r\n") ? content.Substring(0, content.Length - 2) : content;
         }
 

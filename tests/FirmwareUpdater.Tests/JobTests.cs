@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows;
 using System.Windows.Browser;
@@ -126,12 +128,18 @@ namespace FirmwareUpdater.Tests
             }, -200962);
         }
 
-        [Fact]
-        public void AnAlternateAnswersWhenThePrimaryIsDownAndIsStoredAsLastWorking()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnAlternateAnswersWhenThePrimaryIsDownAndIsStoredAsLastWorking(bool primaryStaysSilent)
         {
+            // A silent primary takes the connection and never answers, so the timeout cancels the request.
+            using (var silent = new TcpListener(IPAddress.Loopback, 0))
             using (var device = new TestDevice())
             {
-                string primary = "http://127.0.0.1:" + Host.FreePort() + "/";
+                silent.Start();
+                int port = primaryStaysSilent ? ((IPEndPoint)silent.LocalEndpoint).Port : Host.FreePort();
+                string primary = "http://127.0.0.1:" + port + "/";
                 Host.Run("target=" + primary + "&alternates=" + device.Url, () =>
                 {
                     PageContent page = Host.Start();

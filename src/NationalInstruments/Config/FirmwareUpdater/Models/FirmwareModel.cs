@@ -270,9 +270,8 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
         private void DownloadFirmwareVersionCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             currentlyQueryingFWVersion = false;
-            // A cancelled request also enters this branch, and reading e.Result then throws. That
-            // falls into the catch below and reports COMMERROR.
-            if (e.Error == null || e.Cancelled)
+            // A request the timeout cancelled counts as failed, so the next address is tried.
+            if (e.Error == null && !e.Cancelled)
             {
                 // Remembers the address that answered. With the list [A, B, C] and offset 2, C
                 // becomes current and is stored as last working.
@@ -502,7 +501,7 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
                 // The file part uses the file name as both the field name and the file name.
                 beginPost.Append(@"Content-Disposition: form-data; name=""" + this.firmwareFile.Name
                     + @"""; filename=""" + this.firmwareFile.Name + @"""" + "\r\n");
-                beginPost.Append(@"application/octect-stream" + "\r\n");
+                beginPost.Append(@"Content-Type: application/octet-stream" + "\r\n");
                 beginPost.Append("Content-Transfer-Encoding: binary" + "\r\n");
                 beginPost.Append("\r\n");
 
