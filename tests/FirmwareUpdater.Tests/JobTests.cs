@@ -241,7 +241,7 @@ namespace FirmwareUpdater.Tests
             {
                 var page = new Page();
                 PageContent content = Assert.IsType<PageContent>(Host.Named<Grid>(page, "LayoutRoot").Children.Single());
-                Assert.Equal(StringLibrary.VersionNotAvailable, Host.Version(content));
+                Assert.True(Host.Pump(() => Host.Version(content) == StringLibrary.VersionNotAvailable));
             });
         }
     }

@@ -293,12 +293,15 @@ namespace NationalInstruments.Config.FirmwareUpdater
                     }
 
                   
-                    // This branch sets FirmwareVersion directly on the raising thread, not through
-                    // the Dispatcher as the other updates do. Its setter raises binding
-                    // notifications and reads permissions.
+                    // The version is read now and set through the Dispatcher, as the other
+                    // updates are. Its setter raises binding notifications and reads permissions.
                     if(FWModel.FirmwareUpdateState.version != null)
                     {
-                        FirmwareVersion = FWModel.FirmwareUpdateState.version.version;
+                        string version = FWModel.FirmwareUpdateState.version.version;
+                        Dispatcher.BeginInvoke(() =>
+                        {
+                            FirmwareVersion = version;
+                        });
                     }
                     break;
                 case "UpdateStatusMessage":

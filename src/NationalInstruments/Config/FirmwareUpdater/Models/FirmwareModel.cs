@@ -389,10 +389,12 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
 
             try
             {
-                webResponse = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
-                Stream dataStream = webResponse.GetResponseStream();
-                XmlSerializer ser = new XmlSerializer(typeof(requestFirmwareUpdate));
-                firmwareRequest = ser.Deserialize(dataStream) as requestFirmwareUpdate;
+                using (webResponse = (HttpWebResponse)request.EndGetResponse(asynchronousResult))
+                {
+                    Stream dataStream = webResponse.GetResponseStream();
+                    XmlSerializer ser = new XmlSerializer(typeof(requestFirmwareUpdate));
+                    firmwareRequest = ser.Deserialize(dataStream) as requestFirmwareUpdate;
+                }
             }
             catch (Exception)
             {
@@ -402,15 +404,16 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
             // If the request failed, the identifier stays null and no upload starts.
             requestIdentifier = firmwareRequest.requestIdentifier;
 
-            // The upload begins only on status 0. Its own callbacks may set State, and those
-            // values can be overwritten by the assignment below.
-            if (HandleErrors(firmwareRequest.status, ref newState, ref message))
-            {
-                UploadFirmware();
-            }
+            // The upload begins only on status 0, after State is set, so the states its own
+            // callbacks set are not overwritten.
+            bool accepted = HandleErrors(firmwareRequest.status, ref newState, ref message);
 
             this.State = newState;
             this.UpdateStatusMessage = message;
+            if (accepted)
+            {
+                UploadFirmware();
+            }
         }
 
         /// <summary>
@@ -505,11 +508,13 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
                 beginPost.Append("Content-Transfer-Encoding: binary" + "\r\n");
                 beginPost.Append("\r\n");
 
-                FileStream fileStream = firmwareFile.OpenRead();
                 // The whole image is read into memory in one call. Lengths above Int32.MaxValue do
                 // not fit the cast.
                 byte[] buffer = new byte[firmwareFile.Length];
-                fileStream.Read(buffer, 0, (int)firmwareFile.Length);
+                using (FileStream fileStream = firmwareFile.OpenRead())
+                {
+                    fileStream.Read(buffer, 0, (int)firmwareFile.Length);
+                }
 
                 StringBuilder endPost = new StringBuilder();
                 endPost.Append("\r\n");
@@ -526,7 +531,6 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
                 // count.
                 outputStream.Write(Encoding.UTF8.GetBytes(endPost.ToString()), 0, endPost.Length);
                 outputStream.Close();
-                fileStream.Close();
 
                 request.BeginGetResponse(GetUploadFirmwareResponseCallback, request);
             }
@@ -548,10 +552,12 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
 
             try
             {
-                webResponse = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
-                Stream dataStream = webResponse.GetResponseStream();
-                XmlSerializer ser = new XmlSerializer(typeof(uploadFirmware));
-                uploadResponse = ser.Deserialize(dataStream) as uploadFirmware;
+                using (webResponse = (HttpWebResponse)request.EndGetResponse(asynchronousResult))
+                {
+                    Stream dataStream = webResponse.GetResponseStream();
+                    XmlSerializer ser = new XmlSerializer(typeof(uploadFirmware));
+                    uploadResponse = ser.Deserialize(dataStream) as uploadFirmware;
+                }
             }
             catch (Exception)
             {
