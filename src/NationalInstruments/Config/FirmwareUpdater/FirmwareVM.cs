@@ -231,7 +231,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
             confirmDlg.DataContext = this;
             confirmDlg.Closed += new EventHandler(ConfirmDlg_Closed);
             FWModel = fwM;
-            FWModel.PropertyChanged += new PropertyChangedEventHandler(FirmwareModelModel_PropertyChanged);
+            FWModel.PropertyChanged += new PropertyChangedEventHandler(FirmwareModel_PropertyChanged);
 
             // The query starts before the permissions handler is hooked and before the initial
             // visibility is set. Model events that arrive early still go through the Dispatcher.
@@ -262,7 +262,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
         /// </summary>
         /// <param name="sender">firmwaremodel</param>
         /// <param name="e">arguments</param>
-        void FirmwareModelModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void FirmwareModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The model may raise these events off the UI thread. Each property that drives
             // bindings is marshalled through the Dispatcher.
@@ -354,12 +354,12 @@ namespace NationalInstruments.Config.FirmwareUpdater
         /// When a known error code is received from the front panel, we display it. When no error code has been received
         /// we clear any error text (because if firmware update failed, no text is displayed due to state machine problems)
         /// </summary>
-        /// <param name="p">error message, expected to be "" if there are no errors.</param>
-        private void DisplayOrClearError(string p)
+        /// <param name="message">error message, expected to be "" if there are no errors.</param>
+        private void DisplayOrClearError(string message)
         {
-            ErrorMessage = p;
+            ErrorMessage = message;
             // Null and empty both count as "no error" and collapse the error panel.
-            if (!string.IsNullOrEmpty(p))
+            if (!string.IsNullOrEmpty(message))
             {
                 FirmwareVersion = StringLibrary.Unknown;
                 StoryboardManager.PlayStoryboard("ExpandStory");
@@ -388,8 +388,7 @@ namespace NationalInstruments.Config.FirmwareUpdater
                 UpdateState = FirmwareModel.FirmwareState.WaitingForFWUpload;
                 IsIndeterminate = true;
                 ProgressMessage = StringLibrary.ProgressMessage;
-                UpdateProgress fileUploadProgress = new UpdateProgress("Uploading", 0, 0);
-                FWUpdateProgress = fileUploadProgress;
+                FWUpdateProgress = new UpdateProgress("Uploading", 0, 0);
                 FWModel.RequestFirmwareUpdate(FirmwareFile);
             }
         }
