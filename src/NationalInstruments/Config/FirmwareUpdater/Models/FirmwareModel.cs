@@ -760,7 +760,7 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models
             const string SIMULATED_QUERY_STR_KEY = "simulated";
             if (HtmlPage.Document.QueryString.ContainsKey(SIMULATED_QUERY_STR_KEY))
             {
-                if (HtmlPage.Document.QueryString["simulated"].ToLower() == "true")
+                if (HtmlPage.Document.QueryString[SIMULATED_QUERY_STR_KEY].ToLower() == "true")
                 {
                     IsSimulated = true;
                 }

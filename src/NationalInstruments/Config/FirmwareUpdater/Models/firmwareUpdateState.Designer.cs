@@ -38,8 +38,8 @@ namespace NationalInstruments.Config.FirmwareUpdater.Models {
         public string name { get { return this.nameField; } set { this.nameField = value; } }
         /// <remarks/>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string version { get { return parseSerialNumber(this.versionField); } set { this.versionField = value; } }
-        private string parseSerialNumber(string palStyleVersion) {
+        public string version { get { return parseVersion(this.versionField); } set { this.versionField = value; } }
+        private string parseVersion(string palStyleVersion) {
             if (palStyleVersion == "simulated") return StringLibrary.VersionNotAvailable;
             uint number = uint.Parse(palStyleVersion.Substring(2), System.Globalization.NumberStyles.AllowHexSpecifier);
             uint major = (255 & (number >> 24));
