@@ -51,7 +51,7 @@ namespace NationalInstruments.Config.FirmwareUpdater {
 
             // Creating OKDialog instance so events can be attached and asyncronous operations will succeed.
             updateFinishedDialog = new OKDialog();
-            ((FrameworkElement)updateFinishedDialog).DataContext = firmwareVM;
+            updateFinishedDialog.DataContext = firmwareVM;
 
 
             CreateLinkText();
@@ -118,7 +118,7 @@ namespace NationalInstruments.Config.FirmwareUpdater {
                     firmwareVM.UpdateState == FirmwareModel.FirmwareState.WaitingForFWUpload){
                     if(progressDlg == null){
                         progressDlg = new ProgressDialog();
-                        ((FrameworkElement)progressDlg).DataContext = firmwareVM;
+                        progressDlg.DataContext = firmwareVM;
                         progressDlg.Show();
                     }
                 }

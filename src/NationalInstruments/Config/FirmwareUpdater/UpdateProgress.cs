@@ -17,13 +17,13 @@ namespace NationalInstruments.Config.FirmwareUpdater {
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="s">The current state being queried.</param>
-        /// <param name="a">The number of bytes of data that has been written or verified so far.</param>
-        /// <param name="o">The total number of bytes of data that is to be written or verified.</param>
-        public UpdateProgress(string s, int a, int o) {
-            state = s;
-            at = a;
-            of = o;
+        /// <param name="state">The current state being queried.</param>
+        /// <param name="at">The number of bytes of data that has been written or verified so far.</param>
+        /// <param name="of">The total number of bytes of data that is to be written or verified.</param>
+        public UpdateProgress(string state, int at, int of) {
+            this.state = state;
+            this.at = at;
+            this.of = of;
             // Matching is case-sensitive, so only "Uploading" is capitalized. Any other state
             // leaves StatusString null.
             switch (State) {
