@@ -13,7 +13,7 @@ using Xunit;
 
 namespace FirmwareUpdater.Tests
 {
-    /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+    /// <summary>The rules, branches and error paths that the page rests on.</summary>
     public class RuleTests
     {
         [Theory]

@@ -18,8 +18,8 @@ using Xunit;
 
 namespace FirmwareUpdater.Tests
 {
-    /// <summary>One test a job, through the page as the host starts and uses it.</summary>
-    public class JobTests
+    /// <summary>What the page does, one test each, as the host starts and uses it.</summary>
+    public class PageTests
     {
         [Fact]
         public void StartPicksTheSiblingCultureAndItsFontSizeAndStartsCommunication()
